@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Aves.Net.Tools.SDK.Core;
+using BraraNex.Aves.ArchiviaDoc.My;
 
 namespace BraraNex.Aves.ArchiviaDoc
 {
@@ -167,6 +168,12 @@ namespace BraraNex.Aves.ArchiviaDoc
         /// </summary>
         private void MainHiddenForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // Application.Exit closes this form again; without this return Mono recurses until
+            // the stack overflows.
+            if (e.CloseReason == CloseReason.ApplicationExitCall)
+            {
+                return;
+            }
             MyApp.ProgressDialog.Hide();
             Application.ExitThread();
             Application.Exit();

@@ -1,7 +1,7 @@
 using System.Windows.Forms;
 using Braranex.SDK;
 using Braranex.Aves.RemoteTasks.LegacyTools.Utils;
-using Braranex.Aves.RemoteTasks.LegacyTools.WCF.V1;
+using Braranex.Aves.RemoteTasks.LegacyTools.WCF;
 using Braranex.Aves.RemoteTasks.LegacyTools.DTOs.Requests;
 
 namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc

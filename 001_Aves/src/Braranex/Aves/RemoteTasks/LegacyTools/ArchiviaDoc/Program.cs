@@ -9,8 +9,8 @@ using System.Threading;
 using System.Windows.Forms;
 using Braranex.Aves.RemoteTasks.LegacyTools.DTOs.Requests;
 using Braranex.Aves.RemoteTasks.LegacyTools.Utils;
-using Braranex.Aves.RemoteTasks.LegacyTools.WCF.V1;
-using Braranex.Aves.RemoteTasks.LegacyTools.WCF.V1.Contracts;
+using Braranex.Aves.RemoteTasks.LegacyTools.WCF;
+using Braranex.Aves.RemoteTasks.LegacyTools.WCF.Contracts;
 using Braranex.SDK;
 
 namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
@@ -162,7 +162,7 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
                 #endregion
 
                 #region WCF: client dei LegacyTools
-                ILegacyToolsService clientChannel = wcfClientHosFactoryService.CreateLegacyToolsClient(instanceContext, parentProcessInfo);
+                ILegacyToolsService clientChannel = wcfClientHosFactoryService.CreateLegacyToolsClient(instanceContext, parentProcessInfo.ProcessInfo.ProcessName, parentProcessInfo.ProcessInfo.Id);
 
                 // A null channel gets the same fallback as a missing parent.
                 if (clientChannel == null)

@@ -49,6 +49,6 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.WCF.Contracts
         /// <returns>The send mail legacy request result.</returns>
         [OperationContract]
         [WebInvoke()]
-        LegacyRequestResultDTO SendMail(SendMailRequestDTO request);
+        LegacyRequestResultDTO SendMail(MailToRequestDTO request);
     }
 }
