@@ -1,5 +1,6 @@
 /*
  * Stand-in per OleGetClipboard e ReleaseStgMedium di ole32.dll (Windows), che qui non esiste.
+ * I formati si riconoscono per nome: sotto Mono l'identificativo di DataFormats è un atomo di X11.
  * L'oggetto dati risponde al formato della shell "FileNameW" con il percorso del file che la
  * selezione CLIPBOARD di X11 offre come text/uri-list (quello che un file manager copia);
  * ogni altro formato, o nessun file offerto, riceve DV_E_FORMATETC.
@@ -15,8 +16,6 @@
 #define E_INVALIDARG ((int32_t)0x80070057)
 #define DV_E_FORMATETC ((int32_t)0x80040064)
 #define TYMED_HGLOBAL 1
-
-int GetClipboardFormatNameA(unsigned int format, char *name, int max);
 
 typedef struct { uint32_t data1; uint16_t data2, data3; uint8_t data4[8]; } GUID;
 typedef struct { uint16_t cfFormat; void *ptd; uint32_t dwAspect; int32_t lindex; uint32_t tymed; } FORMATETC;
@@ -86,14 +85,11 @@ static char *pathFromUriList(const char *list)
 }
 
 /* Chiede alla selezione CLIPBOARD il tipo text/uri-list e ne restituisce il file. */
-static char *offeredFile(void)
+static char *offeredFile(Display *display)
 {
     char *path = NULL;
     XEvent event;
     int waited;
-    Display *display = XOpenDisplay(NULL);
-    if (!display)
-        return NULL;
     Window window = XCreateSimpleWindow(display, DefaultRootWindow(display), 0, 0, 1, 1, 0, 0, 0);
     Atom clipboard = XInternAtom(display, "CLIPBOARD", False);
     Atom property = XInternAtom(display, "AVES_CLIPBOARD_DATA", False);
@@ -117,7 +113,6 @@ static char *offeredFile(void)
         usleep(5000);
     }
     XDestroyWindow(display, window);
-    XCloseDisplay(display);
     return path;
 }
 
@@ -146,13 +141,18 @@ static uint16_t *toUtf16(const char *text)
 
 static int32_t GetData(DataObject *self, FORMATETC *format, STGMEDIUM *medium)
 {
-    char name[64];
-    char *path;
+    char *name, *path = NULL;
+    Display *display;
     if (!format || !medium)
         return E_INVALIDARG;
-    if (!GetClipboardFormatNameA(format->cfFormat, name, sizeof name) || strcmp(name, "FileNameW") != 0 || !(format->tymed & TYMED_HGLOBAL))
+    if (!(format->tymed & TYMED_HGLOBAL) || !(display = XOpenDisplay(NULL)))
         return DV_E_FORMATETC;
-    path = offeredFile();
+    name = XGetAtomName(display, format->cfFormat);
+    if (name && strcmp(name, "FileNameW") == 0)
+        path = offeredFile(display);
+    if (name)
+        XFree(name);
+    XCloseDisplay(display);
     if (!path)
         return DV_E_FORMATETC;
     medium->tymed = TYMED_HGLOBAL;

@@ -132,27 +132,19 @@ namespace BraraNex.Aves.AvesClipboard
 		#region Formati della shell
 
 		/// <summary>
-		/// Formati registrati per nome, come fa Windows: l'identificativo è quello di RegisterClipboardFormat
+		/// Formati della shell, registrati per nome
 		/// </summary>
 		public static class ShellClipboardFormats
 		{
-			public static readonly DataFormats.Format CFSTR_FILENAMEW = Register("FileNameW");
-			public static readonly DataFormats.Format CFSTR_FILEDESCRIPTORW = Register("FileGroupDescriptorW");
-			public static readonly DataFormats.Format CFSTR_FILEDESCRIPTORA = Register("FileGroupDescriptor");
-			public static readonly DataFormats.Format CFSTR_FILECONTENTS = Register("FileContents");
-
-			private static DataFormats.Format Register(string name)
-			{
-				return new DataFormats.Format(name, (int)RegisterClipboardFormat(name));
-			}
+			public static readonly DataFormats.Format CFSTR_FILENAMEW = DataFormats.GetFormat("FileNameW");
+			public static readonly DataFormats.Format CFSTR_FILEDESCRIPTORW = DataFormats.GetFormat("FileGroupDescriptorW");
+			public static readonly DataFormats.Format CFSTR_FILEDESCRIPTORA = DataFormats.GetFormat("FileGroupDescriptor");
+			public static readonly DataFormats.Format CFSTR_FILECONTENTS = DataFormats.GetFormat("FileContents");
 		}
 
 		#endregion
 
 		#region Funzioni
-
-		[DllImport("user32.dll", CharSet = CharSet.Ansi)]
-		private static extern uint RegisterClipboardFormat(string lpszFormat);
 
 		[DllImport("ole32.dll", EntryPoint = "OleGetClipboard")]
 		private static extern int OleGetClipboardNative([MarshalAs(UnmanagedType.Interface)] out IOleDataObject data);
@@ -171,10 +163,10 @@ namespace BraraNex.Aves.AvesClipboard
 		[DllImport("ole32.dll", CharSet = CharSet.Unicode)]
 		public static extern int StgCreateDocfile(string pwcsName, int grfMode, int reserved, out IStorage ppstgOpen);
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32")]
 		public static extern IntPtr GlobalLock(HandleRef hMem);
 
-		[DllImport("kernel32.dll")]
+		[DllImport("kernel32")]
 		public static extern bool GlobalUnlock(HandleRef hMem);
 
 		public static bool Succeeded(int hr)
