@@ -84,8 +84,20 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
                     beforeRun(form);
                 }
                 Application.Run(form);
+                // Come MyApplication alla chiusura
+                MyApp.Dispose();
                 return 0;
             });
+            Settle();
+        }
+
+        /// <summary>
+        /// Mono applica lo svuotamento della clipboard fatto in questo processo solo al successivo
+        /// accesso: lo si fa subito, perché non tolga la clipboard al programma che la offrirà dopo.
+        /// </summary>
+        public static void Settle()
+        {
+            OnUi(() => Clipboard.ContainsText());
         }
 
         public static string ClipboardText()

@@ -119,10 +119,10 @@ namespace Aves.Tests
             };
             Process xclip = Process.Start(info);
             xclip.BeginOutputReadLine();
-            xclip.BeginErrorReadLine();
             xclip.StandardInput.Write(data);
             xclip.StandardInput.Close();
-            Thread.Sleep(300);
+            new Thread(() => xclip.StandardError.ReadToEnd()) { IsBackground = true }.Start();
+            WaitFor(() => ReadClipboard() != null, 10);
             return xclip;
         }
 
