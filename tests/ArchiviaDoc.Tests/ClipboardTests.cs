@@ -60,7 +60,7 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
             {
                 FormHost.OnUi(() => { ClipboardError.Clear(); return 0; });
                 Assert.Null(Programs.ReadClipboard());
-                FormHost.Settle();
+                FormHost.ReleaseClipboard();
             }
         }
     }

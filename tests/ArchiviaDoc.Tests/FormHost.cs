@@ -69,10 +69,12 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
         /// <summary>
         /// Il programma avviato con questa linea di comando nella cartella data: il form fino alla
         /// sua chiusura. Prima del form si possono preparare azioni nel thread dell'interfaccia.
+        /// Restituisce il testo lasciato sulla clipboard, poi la svuota: un processo che non
+        /// elabora i messaggi non deve restarne proprietario.
         /// </summary>
-        public static void RunForm(string workDir, string[] args, Action<MainHiddenForm> beforeRun = null)
+        public static string RunForm(string workDir, string[] args, Action<MainHiddenForm> beforeRun = null)
         {
-            OnUi(() =>
+            return OnUi(() =>
             {
                 string[] argv = new[] { Programs.OldArchiviaDoc }.Concat(args).ToArray();
                 mono_runtime_set_main_args(argv.Length, argv);
@@ -86,23 +88,32 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
                 Application.Run(form);
                 // Come MyApplication alla chiusura
                 MyApp.Dispose();
-                return 0;
+                string left = null;
+                try
+                {
+                    left = Clipboard.ContainsText() ? Clipboard.GetText() : null;
+                }
+                catch (Exception)
+                {
+                    // Mono non legge ogni testo offerto da un altro programma: qui non serve.
+                }
+                AvesClipboard.Manager.Clear();
+                Clipboard.ContainsText();
+                return left;
             });
-            Settle();
         }
 
         /// <summary>
-        /// Mono applica lo svuotamento della clipboard fatto in questo processo solo al successivo
-        /// accesso: lo si fa subito, perché non tolga la clipboard al programma che la offrirà dopo.
+        /// Svuota la clipboard; Mono applica lo svuotamento fatto in questo processo solo al
+        /// successivo accesso, che si fa subito perché non la tolga a chi la offrirà dopo.
         /// </summary>
-        public static void Settle()
+        public static bool ReleaseClipboard()
         {
-            OnUi(() => Clipboard.ContainsText());
-        }
-
-        public static string ClipboardText()
-        {
-            return OnUi(() => Clipboard.ContainsText() ? Clipboard.GetText() : null);
+            return OnUi(() =>
+            {
+                AvesClipboard.Manager.Clear();
+                return Clipboard.ContainsText();
+            });
         }
 
         public static readonly string Log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Logs", "ArchiviaDoc.log");

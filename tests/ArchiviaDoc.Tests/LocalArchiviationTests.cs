@@ -44,12 +44,12 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
             Request(dir, "REQ.AVE", "@PERC=" + dir + "/arch", "@DATA=sub", "@NOME=PROVA", "@AUTO=" + document);
             FormHost.Messages();
 
-            FormHost.RunForm(dir, new[] { "REQ.AVE" });
+            string left = FormHost.RunForm(dir, new[] { "REQ.AVE" });
 
             // passwordKEY("PROVA"): P+34, R+15, O-4, V-4, A+15
             Assert.Equal("contenuto del documento", Extract(Path.Combine(dir, "arch", "sub", "PROVA.zip"), "doc.pdf", "raKRP"));
             Assert.True(File.Exists(document));
-            Assert.Equal("@AVES=ARCHIVIA", FormHost.ClipboardText());
+            Assert.Equal("@AVES=ARCHIVIA", left);
         }
 
         [Fact]
@@ -123,17 +123,13 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
             string dir = Programs.NewWorkDir();
             Request(dir, "COPIA.AVE", "@PERC=" + dir, "@NOME=NOTE");
             FormHost.Messages(hideRequest: false);
-            FormHost.OnUi(() => AvesClipboard.Manager.Clear());
+            FormHost.ReleaseClipboard();
 
             FormHost.RunForm(dir, new[] { "COPIA.AVE" }, form => CloseWaitAndAnswer("Yes", null));
             Assert.False(File.Exists(Path.Combine(dir, "NOTE.zip")));
 
-            System.Diagnostics.Process offering = null;
-            FormHost.RunForm(dir, new[] { "COPIA.AVE" }, form => CloseWaitAndAnswer("No", () => offering = Programs.Offer("copiato dopo il no")));
-            using (offering)
-            {
-                Assert.Equal("copiato dopo il no", Extract(Path.Combine(dir, "NOTE.zip"), "NOTE.TXT", "p^PA"));
-            }
+            FormHost.RunForm(dir, new[] { "COPIA.AVE" }, form => CloseWaitAndAnswer("No", () => Clipboard.SetText("copiato dopo il no")));
+            Assert.Equal("copiato dopo il no", Extract(Path.Combine(dir, "NOTE.zip"), "NOTE.TXT", "p^PA"));
         }
     }
 }

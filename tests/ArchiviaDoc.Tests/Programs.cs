@@ -134,9 +134,14 @@ namespace Aves.Tests
             ProcessStartInfo info = new ProcessStartInfo("xclip", "-o -selection clipboard") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
             using (Process xclip = Process.Start(info))
             {
-                string text = xclip.StandardOutput.ReadToEnd();
-                xclip.WaitForExit();
-                return xclip.ExitCode == 0 ? text : null;
+                // Chi possiede la clipboard può non rispondere (un form di questo processo fermo).
+                var text = xclip.StandardOutput.ReadToEndAsync();
+                if (!xclip.WaitForExit(3000))
+                {
+                    xclip.Kill();
+                    return null;
+                }
+                return xclip.ExitCode == 0 ? text.Result : null;
             }
         }
 

@@ -468,9 +468,9 @@ namespace BraraNex.Aves.ArchiviaDoc
                 // "@NOME" keys are sent to the client as "@NOMD". The local parser treats both the
                 // same way, setting the name and deriving the password.
                 terminalDataCheckData.DataToSend = data.ToString().Replace("@NOME", "@NOMD");
-                // This drops the trailing CR/LF left by the last AppendLine, so the data sent has
-                // no final line break.
-                terminalDataCheckData.DataToSend = Strings.Mid(terminalDataCheckData.DataToSend, 1, terminalDataCheckData.DataToSend.Length - 2);
+                // This drops the trailing line break left by the last AppendLine (CR/LF on Windows,
+                // LF under Mono), so the data sent has no final line break.
+                terminalDataCheckData.DataToSend = Strings.Mid(terminalDataCheckData.DataToSend, 1, terminalDataCheckData.DataToSend.Length - Environment.NewLine.Length);
                 MyApp.Logs.AppendDebug("Archiviazione in T.S. => Scrittura dei dati in clipboard...");
                 // The clipboard is shared with the client side. From now on, any "@AVES=" text
                 // appearing on it is read as the client's reply.
