@@ -131,5 +131,19 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
             FormHost.RunForm(dir, new[] { "COPIA.AVE" }, form => CloseWaitAndAnswer("No", () => Clipboard.SetText("copiato dopo il no")));
             Assert.Equal("copiato dopo il no", Extract(Path.Combine(dir, "NOTE.zip"), "NOTE.TXT", "p^PA"));
         }
+    
+        [Fact]
+        public void ImportRequestArchivesAndSavesTheSheetAsTextInTheTempFolder()
+        {
+            string dir = Programs.NewWorkDir();
+            string name = "D" + Guid.NewGuid().ToString("N").Substring(0, 8).ToUpper();
+            File.WriteAllText(Path.Combine(dir, name + ".XLS"), "codice\timporto\n1\t20\n");
+            Request(dir, "IMP.AVE", "@PERC=" + dir, "@NOME=NOTE", "@AUTO=" + Path.Combine(dir, name + ".XLS"), "@IMPOR");
+
+            Assert.Equal(0, Programs.Run(Programs.OldArchiviaDoc, dir, 60, "IMP.AVE", "/c"));
+
+            Assert.True(File.Exists(Path.Combine(dir, "NOTE.zip")));
+            Assert.Equal("codice\timporto\n1\t20\n", File.ReadAllText(Path.Combine(Path.GetTempPath(), "Aves", name + ".TXT")));
+        }
     }
 }
