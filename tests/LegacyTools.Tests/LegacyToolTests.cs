@@ -103,7 +103,10 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc.Tests
         {
             string avesNet = Path.Combine(Programs.NewWorkDir(), "AvesNet");
             Process.Start(new ProcessStartInfo("cp", "/bin/sleep " + avesNet) { UseShellExecute = false }).WaitForExit();
-            return Process.Start(new ProcessStartInfo(avesNet, "120") { UseShellExecute = false });
+            Process aves = Process.Start(new ProcessStartInfo(avesNet, "120") { UseShellExecute = false });
+            // Subito dopo l'avvio il processo può non avere ancora il suo eseguibile
+            Programs.WaitFor(() => Process.GetProcessById(aves.Id).ProcessName == "AvesNet", 10);
+            return aves;
         }
 
         [Fact]
