@@ -29,9 +29,14 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc.Tests
         {
             public ArchiviationRequestDTO Received;
             public bool CalledBack;
+            public bool Unreachable;
 
             public LegacyRequestResultDTO ArchiveDocument(ArchiviationRequestDTO request)
             {
+                if (Unreachable)
+                {
+                    throw new EndpointNotFoundException("Aves non raggiungibile");
+                }
                 Received = request;
                 new Thread(() =>
                 {
@@ -49,10 +54,14 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc.Tests
 
         private static AvesDouble SendToAves(params string[] requestLines)
         {
+            return SendToAves(new AvesDouble(), requestLines);
+        }
+
+        private static AvesDouble SendToAves(AvesDouble aves, params string[] requestLines)
+        {
             string request = Path.Combine(Programs.NewWorkDir(), "REQ.AVE");
             File.WriteAllLines(request, requestLines);
             typeof(Program).GetField("resetEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new EventWaitHandle(false, EventResetMode.ManualReset));
-            AvesDouble aves = new AvesDouble();
             Program.ExecuteArchiviationOnAvesAndWait(aves, true, new AppParameters { InputFilePath = request });
             return aves;
         }
@@ -77,10 +86,10 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc.Tests
         }
 
         [Fact]
-        public void AMissingAutoFileGoesToTheOldArchiviaDocInsteadOfAves()
+        public void AMissingAutoFileOrAnUnreachableAvesGoesToTheOldArchiviaDocWithoutError()
         {
-            AvesDouble aves = SendToAves("@PERC=/srv/archivio", "@NOME=FATTURA", "@AUTO=/non/esiste.pdf");
-            Assert.Null(aves.Received);
+            Assert.Null(SendToAves("@PERC=/srv/archivio", "@NOME=FATTURA", "@AUTO=/non/esiste.pdf").Received);
+            Assert.Null(SendToAves(new AvesDouble { Unreachable = true }, "@PERC=/srv/archivio", "@NOME=FATTURA").Received);
         }
 
         [Fact]
