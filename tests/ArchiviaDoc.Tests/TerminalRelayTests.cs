@@ -13,40 +13,39 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
     {
         private const string RelayedText = "@PERC=/srv/archivio\n@AVES=ARCHIV\n@VERSIONE=1.0.0\n@NOMD=RELAY\n@AVES=LOCALENC\n@AVES=LOCALE";
 
-        private static Process StartRelay(string dir)
+        /// <summary>
+        /// Avvia il relay, controlla il testo che mette sulla clipboard, poi un altro programma vi
+        /// mette la risposta del client. Restituisce le righe nuove del log.
+        /// </summary>
+        private static string RelayWithReply(string dir, string reply)
         {
             LocalArchiviationTests.Request(dir, "REL.AVE", "@PERC=/srv/archivio", "@NOME=RELAY", "@AVES=?", "@AVES=LOCALE");
-            Process relay = Programs.Start(Programs.OldArchiviaDoc, dir, "REL.AVE", "/c");
-            Assert.True(Programs.WaitFor(() => Programs.ReadClipboard() == RelayedText, 30));
-            return relay;
+            long log = Programs.Length(Programs.OldLog);
+            using (Process relay = Programs.Start(Programs.OldArchiviaDoc, dir, "REL.AVE", "/c"))
+            {
+                Assert.True(Programs.WaitFor(() => Programs.ReadClipboard() == RelayedText, 30));
+                using (Programs.Offer(reply))
+                {
+                    Assert.True(relay.WaitForExit(15000));
+                }
+            }
+            return Programs.ReadFrom(Programs.OldLog, log);
         }
 
         [Fact]
         public void RelayPutsTheRequestWithItsHeaderOnTheClipboardAndEndsWhenTheClientArchives()
         {
             string dir = Programs.NewWorkDir();
-            long log = Programs.Length(Programs.OldLog);
-            using (Process relay = StartRelay(dir))
-            using (Programs.Offer("@AVES=ARCHIVIA"))
-            {
-                Assert.True(relay.WaitForExit(15000));
-            }
+            Assert.Contains("Dati correttamente trasmessi", RelayWithReply(dir, "@AVES=ARCHIVIA"));
             Assert.False(File.Exists(Path.Combine(dir, "REL.AVE")));
-            Assert.Contains("Dati correttamente trasmessi", Programs.ReadFrom(Programs.OldLog, log));
         }
 
         [Fact]
         public void RelayEndsAsCancelledWhenTheClientCancelsAndKeepsTheRequest()
         {
             string dir = Programs.NewWorkDir();
-            long log = Programs.Length(Programs.OldLog);
-            using (Process relay = StartRelay(dir))
-            using (Programs.Offer("@AVES=ANNULLAT"))
-            {
-                Assert.True(relay.WaitForExit(15000));
-            }
+            Assert.Contains("Archiviazione annullata a causa dei seguenti problemi", RelayWithReply(dir, "@AVES=ANNULLAT"));
             Assert.True(File.Exists(Path.Combine(dir, "REL.AVE")));
-            Assert.Contains("Archiviazione annullata a causa dei seguenti problemi", Programs.ReadFrom(Programs.OldLog, log));
         }
 
         /// <summary>
