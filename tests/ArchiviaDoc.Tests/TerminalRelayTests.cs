@@ -136,7 +136,7 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
                 using (Process requester = Programs.Start(Programs.OldArchiviaDoc, dir, "COP.AVE"))
                 {
                     Assert.True(Programs.WaitFor(() => (Programs.ReadClipboard() ?? "").StartsWith("@PERC=/srv/archivio"), 30));
-                    using (Programs.Offer("@AVES=ARBKDATA\r\n@IMDF=" + returnedTo + "\r\n\r\ncontenuto restituito\r\n"))
+                    using (Programs.Offer(string.Join(Environment.NewLine, "@AVES=ARBKDATA", "@IMDF=" + returnedTo, "", "contenuto restituito", "")))
                     {
                         Assert.True(requester.WaitForExit(15000));
                     }

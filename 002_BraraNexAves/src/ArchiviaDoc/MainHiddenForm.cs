@@ -982,9 +982,9 @@ namespace BraraNex.Aves.ArchiviaDoc
                         }
                         if (clipboardData.StartsWith("@AVES=ARBKDATA"))
                         {
-                            // Lines are split on CR only, so each line keeps its LF until the Trim
-                            // below.
-                            string[] lines = clipboardData.Split('\r');
+                            // Lines are split on LF, so the reply is read whether its lines end with
+                            // CR/LF or LF alone; a CR left at the end of a line goes with the Trim below.
+                            string[] lines = clipboardData.Split('\n');
                             string command = null;
                             string commandParameter = null;
                             StringBuilder returnedData = new StringBuilder();
