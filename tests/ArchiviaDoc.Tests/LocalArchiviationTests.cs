@@ -11,7 +11,7 @@ using Xunit;
 
 namespace BraraNex.Aves.ArchiviaDoc.Tests
 {
-    public class LocalArchiviationTests
+    public class LocalArchiviationTests : IClassFixture<OldSettingsRestorer>
     {
         internal static string Request(string dir, string fileName, params string[] lines)
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BraraNex.Aves.ArchiviaDoc.Tests
 {
-    public class MessagesAndInputTests
+    public class MessagesAndInputTests : IClassFixture<OldSettingsRestorer>
     {
         [Fact]
         public void FirstRunWritesDefaultSettingsAndNoArgumentShowsItsError()

@@ -9,6 +9,27 @@ using System.Threading;
 namespace Aves.Tests
 {
     /// <summary>
+    /// Rimette il file delle impostazioni del vecchio ArchiviaDoc com'era prima dei test della classe
+    /// (o lo toglie, se non c'era), anche quando un test fallisce.
+    /// </summary>
+    public sealed class OldSettingsRestorer : IDisposable
+    {
+        private readonly byte[] found = File.Exists(Programs.OldSettings) ? File.ReadAllBytes(Programs.OldSettings) : null;
+
+        public void Dispose()
+        {
+            if (found == null)
+            {
+                File.Delete(Programs.OldSettings);
+            }
+            else
+            {
+                File.WriteAllBytes(Programs.OldSettings, found);
+            }
+        }
+    }
+
+    /// <summary>
     /// Avvia i programmi come li avvia un utente (mono, MONO_IOMAP=all) e usa xclip come "altro
     /// programma" sulla clipboard di X11.
     /// </summary>

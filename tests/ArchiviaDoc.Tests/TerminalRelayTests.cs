@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BraraNex.Aves.ArchiviaDoc.Tests
 {
-    public class TerminalRelayTests
+    public class TerminalRelayTests : IClassFixture<OldSettingsRestorer>
     {
         private const string RelayedText = "@PERC=/srv/archivio\n@AVES=ARCHIV\n@VERSIONE=1.0.0\n@NOMD=RELAY\n@AVES=LOCALENC\n@AVES=LOCALE";
 
