@@ -59,10 +59,15 @@ namespace Aves.Tests
         }
 
         /// <summary>
-        /// Quanto è stato scritto nel file dalla posizione data in poi (le righe nuove di un log).
+        /// Quanto è stato scritto nel file dalla posizione data in poi (le righe nuove di un log);
+        /// niente finché il programma non ha creato il file.
         /// </summary>
         public static string ReadFrom(string path, long offset)
         {
+            if (!File.Exists(path))
+            {
+                return "";
+            }
             using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 stream.Seek(offset, SeekOrigin.Begin);
