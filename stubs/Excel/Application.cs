@@ -1,6 +1,6 @@
 // Stand-in: sostituisce Microsoft Excel, il server COM "Excel.Application" che ArchiviaDoc crea con
 // Interaction.CreateObject per l'importazione (@IMPOR). Solo i membri chiamati da importaXLS:
-// Workbooks.Open, ActiveWorkbook.SaveAs (formato 20, testo) e ActiveWorkbook.Close.
+// Workbooks.Open, ActiveWorkbook.SaveAs (formato 20, testo), ActiveWorkbook.Close e Quit.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -17,6 +17,14 @@ namespace Excel
 
         public Workbooks Workbooks { get; private set; }
         public Workbook ActiveWorkbook { get; internal set; }
+
+        /// <summary>
+        /// Chiude Excel: non resta alcuna cartella di lavoro aperta.
+        /// </summary>
+        public void Quit()
+        {
+            ActiveWorkbook = null;
+        }
     }
 
     public class Workbooks

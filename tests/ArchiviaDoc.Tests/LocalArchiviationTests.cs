@@ -61,6 +61,11 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
             Assert.Equal(0, Programs.Run(Programs.OldArchiviaDoc, dir, 60, "TESTO.AVE", "/c"));
 
             Assert.Equal("prima riga\nseconda riga\n", Extract(Path.Combine(dir, "NOTE.zip"), "NOTE.TXT", "p^PA"));
+
+            // Anche una richiesta .TXT è valida.
+            Request(dir, "TESTO.TXT", "@PERC=" + dir + "/txt", "@NOME=NOTE", "@AUTO=", "@TESTO", "riga");
+            Assert.Equal(0, Programs.Run(Programs.OldArchiviaDoc, dir, 60, "TESTO.TXT", "/c"));
+            Assert.Equal("riga\n", Extract(Path.Combine(dir, "txt", "NOTE.zip"), "NOTE.TXT", "p^PA"));
         }
 
         [Fact]
@@ -73,6 +78,17 @@ namespace BraraNex.Aves.ArchiviaDoc.Tests
                 Assert.Equal(0, Programs.Run(Programs.OldArchiviaDoc, dir, 60, "COPIA.AVE", "/c"));
             }
             Assert.Equal("testo copiato da un altro programma", Extract(Path.Combine(dir, "NOTE.zip"), "NOTE.TXT", "p^PA"));
+
+            // Se la compressione fallisce (NOTE.zip è una cartella) il testo copiato resta nella cartella temporanea.
+            Directory.CreateDirectory(Path.Combine(dir, "fallita", "NOTE.zip"));
+            Request(dir, "COPIA.AVE", "@PERC=" + dir + "/fallita", "@NOME=NOTE");
+            string copied = Path.Combine(Path.GetTempPath(), "Aves", "NOTE.TXT");
+            using (Programs.Offer("testo da non perdere"))
+            {
+                Assert.Equal(0, Programs.Run(Programs.OldArchiviaDoc, dir, 60, "COPIA.AVE", "/c"));
+            }
+            Assert.Equal("testo da non perdere", File.ReadAllText(copied));
+            File.Delete(copied);
         }
 
         [Fact]

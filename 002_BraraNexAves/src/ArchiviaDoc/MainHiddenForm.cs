@@ -246,8 +246,7 @@ namespace BraraNex.Aves.ArchiviaDoc
 
                 // This looks for the uppercase ".AVE" with a case-sensitive search, which finds it
                 // because the arguments were uppercased just above. When ".AVE" is absent, the
-                // index is taken from ".TMP" alone, so a ".TXT"-only input ends up with -1 here
-                // and is then handled as having no extension index.
+                // index is taken from ".TMP", else from ".TXT".
                 if (Strings.InStr(arguments, ".AVE", CompareMethod.Binary) != 0)
                 {
                     extensionIndex = arguments.IndexOf(".AVE");
@@ -255,6 +254,10 @@ namespace BraraNex.Aves.ArchiviaDoc
                 else
                 {
                     extensionIndex = arguments.IndexOf(".TMP");
+                    if (extensionIndex < 0)
+                    {
+                        extensionIndex = arguments.IndexOf(".TXT");
+                    }
                 }
 
                 if (arguments.IndexOf("@LOCALE") > 0)
@@ -709,6 +712,7 @@ namespace BraraNex.Aves.ArchiviaDoc
                                         File.Delete(imagePath);
                                     }
                                     image.Save(imagePath);
+                                    image.Dispose();
                                     imagesFound = 1;
                                     destFile = imagePath;
                                     break;
@@ -813,6 +817,7 @@ namespace BraraNex.Aves.ArchiviaDoc
                 {
                     MyApp.Logs.AppendError(string.Format("Errore compressione file: '{0}' => '{1}'", destFile, zipPath), ex);
                     ShowErrorMessage("Errore compressione file:" + Environment.NewLine + destFile + Environment.NewLine + "in" + Environment.NewLine + zipPath + Environment.NewLine + Environment.NewLine + ex.Message);
+                    return false;
                 }
 
                 MyApp.ProgressDialog.ReportProgress((string)null, "Archiviazione completata", string.Empty);
@@ -1027,10 +1032,11 @@ namespace BraraNex.Aves.ArchiviaDoc
                                 return executed;
                             }
                         }
-                        TimeSpan elapsed = DateTime.Now.Subtract(startTime);
-                        timedOut = elapsed.TotalMinutes >= 5d;
-                        Thread.Sleep(1000);
                     }
+                    // Anche con la clipboard illeggibile (null) si attende e si controlla il timeout.
+                    TimeSpan elapsed = DateTime.Now.Subtract(startTime);
+                    timedOut = elapsed.TotalMinutes >= 5d;
+                    Thread.Sleep(1000);
                 }
                 return false;
             }
@@ -1123,7 +1129,11 @@ namespace BraraNex.Aves.ArchiviaDoc
                 if (excelApp != null)
                 {
                     object activeWorkbook = Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateGet(excelApp, null, "ActiveWorkbook", new object[0], null, null, null);
-                    Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateCall(activeWorkbook, null, "Close", new object[] { false }, null, null, null, true);
+                    if (activeWorkbook != null)
+                    {
+                        Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateCall(activeWorkbook, null, "Close", new object[] { false }, null, null, null, true);
+                    }
+                    Microsoft.VisualBasic.CompilerServices.NewLateBinding.LateCall(excelApp, null, "Quit", new object[0], null, null, null, true);
                 }
                 excelApp = null;
             }

@@ -56,6 +56,18 @@ namespace BraraNex.Aves.AvesClipboard
 		}
 
 		/// <summary>
+		/// Legge il blocco di memoria globale (tutta la sua dimensione) e ne passa il contenuto all'evento
+		/// </summary>
+		private void SaveGlobalToStream(string filename, IntPtr global)
+		{
+			HandleRef block = new HandleRef(null, global);
+			byte[] bytes = new byte[(ulong)NativeMethods.GlobalSize(block)];
+			Marshal.Copy(NativeMethods.GlobalLock(block), bytes, 0, bytes.Length);
+			NativeMethods.GlobalUnlock(block);
+			OnDroppedByteArrayAvailable(filename, bytes);
+		}
+
+		/// <summary>
 		/// Copia lo storage OLE in un file composto temporaneo e ne passa il contenuto all'evento
 		/// </summary>
 		private void SaveStorageToStream(string filename, NativeMethods.IStorage storage)

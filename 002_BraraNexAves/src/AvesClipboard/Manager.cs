@@ -99,7 +99,7 @@ namespace BraraNex.Aves.AvesClipboard
 			if (ret == 1)
 				return ret;
 			
-			// Returns 1 when descriptors or a file name were found, 0 when neither was.
+			// Returns 1 when described files or a file name were handed on, 0 otherwise.
 			return getUnmanagedClipboard();
 		}
 
@@ -137,7 +137,7 @@ namespace BraraNex.Aves.AvesClipboard
 			dataObject.OleGetData(formatetc, medium);
 
 			// The block is read as a null-terminated UTF-16 string, and the string constructor
-			// copies the characters, so the block can be unlocked straight after.
+			// copies the characters, so the block can be unlocked and released straight after.
 			string data = new string((char*)
 			                         (System.IntPtr)
 			                         BraraNex.Aves.AvesClipboard.
@@ -146,6 +146,8 @@ namespace BraraNex.Aves.AvesClipboard
 			BraraNex.Aves.AvesClipboard.NativeMethods.
 				GlobalUnlock(
 					new System.Runtime.InteropServices.HandleRef(null, medium.unionmember));
+			BraraNex.Aves.AvesClipboard.NativeMethods.
+				ReleaseStgMedium(medium);
 			
 			// A name with no dot counts as no file name: "C:\temp\report" becomes empty,
 			// "report.pdf" is kept. The empty string tells the caller to return 0.
@@ -280,8 +282,8 @@ namespace BraraNex.Aves.AvesClipboard
 				files = 
 					new BraraNex.Aves.AvesClipboard.NativeMethods.FILEDESCRIPTOR[
 						(int)fgd.cItems];
-				// Advances past the leading count by the size of an IntPtr.
-				dataPointer = (System.IntPtr)((int)dataPointer + System.Runtime.InteropServices.Marshal.SizeOf(dataPointer));
+				// Advances past the leading cItems count, a 4-byte UINT.
+				dataPointer = (System.IntPtr)((long)dataPointer + sizeof(uint));
 				// A cItems of 0 gives an empty array, and the caller then tries the plain file
 				// name.
 				for (int fileIndex = 0; fileIndex < fgd.cItems; ++fileIndex)
@@ -328,7 +330,7 @@ namespace BraraNex.Aves.AvesClipboard
 					// The step is the size of the chosen layout. With 3 items, the descriptors sit
 					// at start, start + size and start + 2 × size.
 					dataPointer = 
-						(System.IntPtr)((int)dataPointer + System.Runtime.InteropServices.Marshal.SizeOf(type));
+						(System.IntPtr)((long)dataPointer + System.Runtime.InteropServices.Marshal.SizeOf(type));
 				}
 			}
 			catch
@@ -356,7 +358,11 @@ namespace BraraNex.Aves.AvesClipboard
 		private int getUnmanagedClipboard()
 		{
 			BraraNex.Aves.AvesClipboard.NativeMethods.IOleDataObject pdata = null;
-			BraraNex.Aves.AvesClipboard.NativeMethods.OleGetClipboard(ref pdata);
+			// Clipboard non leggibile (ad esempio aperta da un'altra applicazione): nulla da prendere
+			if (BraraNex.Aves.AvesClipboard.NativeMethods.Failed(BraraNex.Aves.AvesClipboard.NativeMethods.OleGetClipboard(ref pdata)))
+			{
+				return 0;
+			}
 
 			// N.B. dall'oggetto dati OLE prendere l'array dei descrittori dei file. Non è diretto e si possono utilizzare 
 			// due formati possibili: Unicode e ASCII.  Si prova prima lo Unicode poi l'ASCII
@@ -366,9 +372,12 @@ namespace BraraNex.Aves.AvesClipboard
 			// Descriptors take priority; the plain file name is tried only when there are none.
 			if ((files != null) && (files.Length != 0))
 			{
-				// The result of CopyFileContents is discarded, so 1 is returned even when every
-				// file failed.
-				CopyFileContents(pdata, files);
+				// When the result of CopyFileContents is a failure, 0 tells that nothing usable was
+				// saved.
+				if (BraraNex.Aves.AvesClipboard.NativeMethods.Failed(CopyFileContents(pdata, files)))
+				{
+					return 0;
+				}
 			}
 			else
 			{
@@ -427,10 +436,12 @@ namespace BraraNex.Aves.AvesClipboard
 
 			try
 			{
-				// An HGLOBAL medium matches neither case, so nothing is saved and hr keeps the
-				// success code from OleGetData.
 				switch (medium.tymed)
 				{
+					//blocco di memoria globale con il contenuto del file
+					case (int)System.Runtime.InteropServices.ComTypes.TYMED.TYMED_HGLOBAL:
+					SaveGlobalToStream(filename, medium.unionmember);
+					break;
 					//significa che l'ISTREAM seleziona la posizione dell'oggetto
 					//leggbile/scrivibile sequenziale dell'oggetto byte
 					case (int)System.Runtime.InteropServices.ComTypes.TYMED.TYMED_ISTREAM:

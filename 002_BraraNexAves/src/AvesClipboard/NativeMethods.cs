@@ -169,6 +169,9 @@ namespace BraraNex.Aves.AvesClipboard
 		[DllImport("kernel32")]
 		public static extern bool GlobalUnlock(HandleRef hMem);
 
+		[DllImport("kernel32")]
+		public static extern UIntPtr GlobalSize(HandleRef hMem);
+
 		public static bool Succeeded(int hr)
 		{
 			return hr >= 0;
