@@ -62,7 +62,8 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc.Tests
             string request = Path.Combine(Programs.NewWorkDir(), "REQ.AVE");
             File.WriteAllLines(request, requestLines);
             typeof(Program).GetField("resetEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new EventWaitHandle(false, EventResetMode.ManualReset));
-            Program.ExecuteArchiviationOnAvesAndWait(aves, true, new AppParameters { InputFilePath = request });
+            // Qui il vecchio ArchiviaDoc non c'è: /C evita il messaggio che la modalità compatibile è fallita.
+            Program.ExecuteArchiviationOnAvesAndWait(aves, true, new AppParameters { InputFilePath = request, ConsoleMode = true });
             return aves;
         }
 

@@ -255,7 +255,11 @@ namespace BraraNex.Aves.ArchiviaDoc
                 }
                 else
                 {
-                    InFile = lineaComando.IndexOf(".tmp");
+                    InFile = lineaComando.IndexOf(".TMP");
+                    if (InFile < 0)
+                    {
+                        InFile = lineaComando.IndexOf(".TXT");
+                    }
                 }
 
                 if (lineaComando.IndexOf("@LOCALE") > 0)
@@ -593,7 +597,7 @@ namespace BraraNex.Aves.ArchiviaDoc
                     {
                         destFile = PathsUtils.CombineWinPath(MyApp.AvesTempDirPath, string.Format("{0}.TXT", nomeFile));
 
-                        using (var sw = My.MyProject.Computer.FileSystem.OpenTextFileWriter(nomeFile, false))
+                        using (var sw = My.MyProject.Computer.FileSystem.OpenTextFileWriter(destFile, false))
                         {
                             sw.Write(strText);
                         }
@@ -707,6 +711,7 @@ namespace BraraNex.Aves.ArchiviaDoc
                                         File.Delete(pathClipImg);
                                     }
                                     clipImg.Save(pathClipImg);
+                                    clipImg.Dispose();
                                     imagesFindByClipboard = 1;
 
                                     destFile = pathClipImg;
@@ -817,6 +822,7 @@ namespace BraraNex.Aves.ArchiviaDoc
                 {
                     MyApp.Logs.AppendError(string.Format("Errore compressione file: '{0}' => '{1}'", destFile, fileArchive), ex);
                     this.ShowErrorMessage("Errore compressione file:" + Environment.NewLine + destFile + Environment.NewLine + "in" + Environment.NewLine + fileArchive + Environment.NewLine + Environment.NewLine + ex.Message);
+                    return false;
                 }
 
                 MyApp.ProgressDialog.ReportProgress(null, "Archiviazione completata", string.Empty);
@@ -1044,13 +1050,13 @@ namespace BraraNex.Aves.ArchiviaDoc
                                 return execCommandRes;
                             }
                         }
-
-                        //Verifico il timeout di 5 minuti (se non sono stati ancora inviati dati)
-                        var now = DateTime.Now;
-                        var diffTime = now.Subtract(startTime);
-                        userAborted = diffTime.TotalMinutes >= 5d;
-                        Thread.Sleep(1000);
                     }
+
+                    //Verifico il timeout di 5 minuti (se non sono stati ancora inviati dati), anche con la clipboard illeggibile
+                    var now = DateTime.Now;
+                    var diffTime = now.Subtract(startTime);
+                    userAborted = diffTime.TotalMinutes >= 5d;
+                    Thread.Sleep(1000);
                 }
 
                 return false;
@@ -1154,7 +1160,11 @@ namespace BraraNex.Aves.ArchiviaDoc
             {
                 if (!(oXLS == null))
                 {
-                    oXLS.ActiveWorkbook.Close(false);
+                    if (oXLS.ActiveWorkbook != null)
+                    {
+                        oXLS.ActiveWorkbook.Close(false);
+                    }
+                    oXLS.Quit();
                 }
                 oXLS = null;
             }

@@ -145,7 +145,8 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
                 // With no reachable parent, the whole command line goes to the old tool instead.
                 if (!parentProcessInfo.ProcessIsAvailable)
                 {
-                    ExecOperationInCompatibilityMode();
+                    if (!ExecOperationInCompatibilityMode() && !appParams.ConsoleMode)
+                        BasicMyApp.ShowAlertMessage("Impossibile procedere all'archiviazione a causa di un errore imprevisto. Operazione annullata");
                     return;
                 }
                 #endregion
@@ -167,7 +168,8 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
                 // A null channel gets the same fallback as a missing parent.
                 if (clientChannel == null)
                 {
-                    ExecOperationInCompatibilityMode();
+                    if (!ExecOperationInCompatibilityMode() && !appParams.ConsoleMode)
+                        BasicMyApp.ShowAlertMessage("Impossibile procedere all'archiviazione a causa di un errore imprevisto. Operazione annullata");
                     return;
                 }
 
@@ -269,7 +271,8 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
                     if (!File.Exists(request.FilePathToArchive))
                     {
                         BasicMyApp.Logs.AppendAlert("Il percorso del file da archiviare ({0}) non è stato trovato, le operazioni verranno redirezionate sul veccchio ArchiviaDoc", request.FilePathToArchive);
-                        ExecOperationInCompatibilityMode();
+                        if (!ExecOperationInCompatibilityMode() && !appParams.ConsoleMode)
+                            BasicMyApp.ShowAlertMessage("Impossibile procedere all'archiviazione a causa di un errore imprevisto. Operazione annullata");
                         return;
                     }
                 }
@@ -284,7 +287,8 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.ArchiviaDoc
             catch(EndpointNotFoundException)
             {
                 BasicMyApp.Logs.AppendAlert("Endpoint non disponibile. Operazione ridirezionata al vecchio programma");
-                ExecOperationInCompatibilityMode();
+                if (!ExecOperationInCompatibilityMode() && !appParams.ConsoleMode)
+                    BasicMyApp.ShowAlertMessage("Impossibile procedere all'archiviazione a causa di un errore imprevisto. Operazione annullata");
             }
             catch (System.Exception ex)
             {

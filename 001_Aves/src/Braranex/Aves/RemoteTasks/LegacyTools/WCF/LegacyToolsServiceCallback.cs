@@ -24,8 +24,9 @@ namespace Braranex.Aves.RemoteTasks.LegacyTools.WCF
         /// </summary>
         public void OnAvesHaveProcessedRequest(OnAvesHaveProcessedRequestResultDTO response)
         {
-            if (_OnAvesHaveProcessedRequestHandler != null)
-                _OnAvesHaveProcessedRequestHandler(null, new OnAvesHaveProcessedRequestArgs(response));
+            System.EventHandler<OnAvesHaveProcessedRequestArgs> handler = _OnAvesHaveProcessedRequestHandler;
+            if (handler != null)
+                handler(null, new OnAvesHaveProcessedRequestArgs(response));
         }
 
         public class OnAvesHaveProcessedRequestArgs : EventArgs
